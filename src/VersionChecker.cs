@@ -1,0 +1,39 @@
+using System;
+using Microsoft.Win32;
+
+namespace UpdaterUtils
+{
+    public static class VersionChecker
+    {
+        public static bool CanUpdate(string clientVer, string latestVer, out string message)
+        {
+            var clientVersion = new Version(clientVer);
+            var latestVersion = new Version(latestVer);
+            if (clientVersion != latestVersion)
+            {
+                message = "New Version is Available Now. Please Update your Application.";
+                return true;
+            }
+            else
+            {
+                message = "";
+                return false;
+            }
+        }
+
+        public static string GetAppVersion(string key, string broker)
+        {
+            RegistryKey registryKey =  Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Classes", true)
+                .OpenSubKey(broker,  true);
+            
+            return registryKey != null ? registryKey.GetValue(key)?.ToString() : null;
+        }
+        public static void SetSetting(string version, string key, string broker)
+        {
+            RegistryKey registryKey =  Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Classes", true)
+                .OpenSubKey(broker,  true);
+            if (registryKey != null)
+                registryKey.SetValue(key, version);
+        }
+    }
+}
