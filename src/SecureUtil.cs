@@ -40,7 +40,7 @@ namespace UpdaterUtils
         {
             try
             {
-                using (var sr = new StringReader(ReadFile(pemFilePath)))
+                using (var sr = new StringReader(File.ReadAllText(pemFilePath)))
                 {
                     var pemReader = new PemReader(sr);
                     var keyPair = pemReader.ReadObject();

@@ -63,7 +63,7 @@ namespace UpdaterUtils
 
         public static void OpenApp(string[] path, string args, Form form, bool dl = false)
         {
-            var i2infoPath = Path.Combine(path);
+            var i2infoPath = (path[0] == "" ? "/" : "") + Path.Combine(path);
             if (File.Exists(i2infoPath))
             {
                 System.Diagnostics.Process.Start(i2infoPath,args);
