@@ -15,18 +15,18 @@ namespace UpdaterUtils
             ServicePointManager.SecurityProtocol |=  SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
           WebClient client = new WebClient();
           ProgressBar progressBar = (ProgressBar)form.Controls.Find("pgb", false).First();
-          client.DownloadFileCompleted += (x,y) => DownloadComplete(form, Utils.Config.Clientzipname, version, appArgs);
+          client.DownloadFileCompleted += (x,y) => DownloadComplete(form, Utils.Config.Clientzipname, version, appArgs, y.Error);
           client.DownloadProgressChanged += (x,y) => DownloadProgress(y, progressBar);
           client.DownloadFileAsync(new Uri(Utils.Config.Clienturl), AppDomain.CurrentDomain.BaseDirectory + "/" + Utils.Config.Clientzipname);
         }
 
-        private static void DownloadComplete(Form form, string fileName, string version, string appArgs)
+        private static void DownloadComplete(Form form, string fileName, string version, string appArgs, Exception error)
         {
           string path = AppDomain.CurrentDomain.BaseDirectory + "/" + fileName;
           FileInfo fileInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "/" + fileName);
           if (!fileInfo.Exists)
             return;
-          if (fileInfo.Length > 0L)
+          if (error == null && fileInfo.Length > 0L)
           {
             FastZip fastZip = new FastZip();
             string filter = null;
@@ -53,18 +53,18 @@ namespace UpdaterUtils
             Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/Installer");
           ProgressBar progressBar = (ProgressBar)form.Controls.Find("pgb", false).First();
           WebClient webClient = new WebClient();
-          webClient.DownloadFileCompleted += (x, y) => DownloadUpdaterComplete(form, version, registerName);
+          webClient.DownloadFileCompleted += (x, y) => DownloadUpdaterComplete(form, version, registerName, y.Error);
           webClient.DownloadProgressChanged += (x, y) => DownloadProgress(y, progressBar);
           webClient.DownloadFileAsync(new Uri(linkDownload), AppDomain.CurrentDomain.BaseDirectory + "/Installer/updater.zip");
         }
 
-        private static void DownloadUpdaterComplete(Form form, string version, string registerName)
+        private static void DownloadUpdaterComplete(Form form, string version, string registerName, Exception error)
         {
           string path = AppDomain.CurrentDomain.BaseDirectory + "/Installer/updater.zip";
           FileInfo fileInfo = new FileInfo(path);
           if (!fileInfo.Exists)
             return;
-          if (fileInfo.Length > 0L)
+          if (error == null && fileInfo.Length > 0L)
           {
             FastZip fastZip = new FastZip();
             fastZip.ExtractZip(path, AppDomain.CurrentDomain.BaseDirectory ?? "", null);

@@ -23,17 +23,18 @@ namespace UpdaterUtils
 
         public static string GetAppVersion(string key, string broker)
         {
-            RegistryKey registryKey =  Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Classes", true)
-                .OpenSubKey(broker,  true);
-            
-            return registryKey != null ? registryKey.GetValue(key)?.ToString() : null;
+            using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey classes = software.OpenSubKey("Classes", true))
+            using (RegistryKey registryKey = classes.OpenSubKey(broker,  true))
+                return registryKey != null ? registryKey.GetValue(key)?.ToString() : null;
         }
         public static void SetSetting(string version, string key, string broker)
         {
-            RegistryKey registryKey =  Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Classes", true)
-                .OpenSubKey(broker,  true);
-            if (registryKey != null)
-                registryKey.SetValue(key, version);
+            using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey classes = software.OpenSubKey("Classes", true))
+            using (RegistryKey registryKey = classes.OpenSubKey(broker,  true))
+                if (registryKey != null)
+                    registryKey.SetValue(key, version);
         }
     }
 }

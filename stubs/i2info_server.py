@@ -4,7 +4,8 @@
 - GET .../I2Info.ashx?device=S (any case) answers <result><NAME value=".."/>...</result>,
   one element for each NAME=value line of i2info.properties beside it; another device: 404;
 - GET of the zips that clienturl and updaterurl name answers them, made from the stand-in
-  program bin/StandIn.exe: the client's holds <clientname>.exe, the updater's obdeTor.exe."""
+  program bin/StandIn.exe: the client's holds <clientname>.exe, the updater's obdeTor.exe;
+  under /cut/ the same zips, cut off midway."""
 import io, os, sys, zipfile
 from http.server import BaseHTTPRequestHandler, HTTPServer
 from urllib.parse import parse_qs, urlsplit
@@ -35,6 +36,11 @@ class Handler(BaseHTTPRequestHandler):
         if name.lower() == "i2info.ashx" and parse_qs(url.query).get("device") == ["S"]:
             body = "<result>%s</result>" % "".join("<%s value=%s/>" % (k, quoteattr(v)) for k, v in conf)
             body, kind = body.encode(), "text/xml"
+        elif name in zips and url.path.startswith("/cut/"):
+            self.send_response(200)
+            self.send_header("Transfer-Encoding", "chunked")
+            self.end_headers()
+            return self.wfile.write(b"ffff\r\n" + zipped(zips[name])[:100])
         elif name in zips:
             body, kind = zipped(zips[name]), "application/zip"
         else:

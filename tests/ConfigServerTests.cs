@@ -39,7 +39,7 @@ namespace UpdaterUtils.Tests
             var application = Path.Combine(Home, "application");
             if (Directory.Exists(application)) Directory.Delete(application, true);
 
-            Assert.True(RunForm(form => DownloadFile.StartDownloadClient(form, Utils.Config.Version, "user=demo")));
+            Assert.Equal(0, RunForm(form => DownloadFile.StartDownloadClient(form, Utils.Config.Version, "user=demo")));
             Assert.Equal("1.0.2", VersionChecker.GetAppVersion("CurrentVersion", Utils.Config.Registryname));
             Assert.False(File.Exists(Path.Combine(Home, "i2info.zip")));
             Assert.Equal("i2info.exe started with args: user=demo", StartedLog(application).Trim());
@@ -51,7 +51,7 @@ namespace UpdaterUtils.Tests
             File.Delete(Path.Combine(Home, "obdeTor.exe"));
             File.Delete(Path.Combine(Home, "started.log"));
 
-            Assert.True(RunForm(form => DownloadFile.StartDownloadUpdater(form, Utils.Config.Updaterurl, Utils.Config.Updaterversion, Utils.Config.Registryname)));
+            Assert.Equal(0, RunForm(form => DownloadFile.StartDownloadUpdater(form, Utils.Config.Updaterurl, Utils.Config.Updaterversion, Utils.Config.Registryname)));
             Assert.Equal("1.0.1", VersionChecker.GetAppVersion("CurrentUpdaterVersion", Utils.Config.Registryname));
             Assert.False(File.Exists(Path.Combine(Home, "Installer", "updater.zip")));
             Assert.Equal("obdeTor.exe started with args:", StartedLog(Home).Trim());
@@ -64,28 +64,41 @@ namespace UpdaterUtils.Tests
             if (Directory.Exists(application)) Directory.Delete(application, true);
             var pieces = (Home + "/application/" + Utils.Config.Clientexename).Split('/');
 
-            Assert.True(RunForm(form => Utils.OpenApp(pieces, "user=demo", form, true)));
+            Assert.Equal(0, RunForm(form => Utils.OpenApp(pieces, "user=demo", form, true)));
             Assert.Equal("i2info.exe started with args: user=demo", StartedLog(application).Trim());
 
             VersionChecker.SetSetting("0", "CurrentVersion", Utils.Config.Registryname);
-            Assert.True(RunForm(form => Utils.OpenApp(pieces, "user=again", form, true)));
+            Assert.Equal(0, RunForm(form => Utils.OpenApp(pieces, "user=again", form, true)));
             Assert.EndsWith("i2info.exe started with args: user=again", StartedLog(application, 2).Trim());
             Assert.Equal("0", VersionChecker.GetAppVersion("CurrentVersion", Utils.Config.Registryname));
         }
 
-        // Shows a launcher's form holding "pgb" and calls the job once it shows; false when the form was not closed in time.
-        private static bool RunForm(Action<Form> job)
+        [Fact]
+        public void ADownloadCutOffMidwayIsNotInstalledAndTheLauncherSaysSo()
+        {
+            // Left open after 10 s: the launcher's form and the message over it (under Mono, one of OpenForms).
+            Utils.Config.Clienturl = "http://127.0.0.1:8765/cut/i2info.zip";
+            Assert.Equal(2, RunForm(form => DownloadFile.StartDownloadClient(form, Utils.Config.Version, "user=demo")));
+            Assert.Null(VersionChecker.GetAppVersion("CurrentVersion", Utils.Config.Registryname));
+
+            Assert.Equal(2, RunForm(form => DownloadFile.StartDownloadUpdater(form, "http://127.0.0.1:8765/cut/updater.zip", Utils.Config.Updaterversion, Utils.Config.Registryname)));
+            Assert.Null(VersionChecker.GetAppVersion("CurrentUpdaterVersion", Utils.Config.Registryname));
+        }
+
+        // Shows a launcher's form holding "pgb" and calls the job once it shows; returns how many forms
+        // were left open after 10 s and closed then, 0 when the job closed the form in time.
+        private static int RunForm(Action<Form> job)
         {
             var form = new Form();
             form.Controls.Add(new ProgressBar { Name = "pgb" });
             form.Shown += (s, e) => job(form);
-            var timedOut = false;
+            var left = 0;
             using (var timer = new System.Windows.Forms.Timer { Interval = 10000, Enabled = true })
             {
-                timer.Tick += (s, e) => { timedOut = true; Application.OpenForms.Cast<Form>().ToList().ForEach(open => open.Close()); };
+                timer.Tick += (s, e) => { left = Application.OpenForms.Count; Application.OpenForms.Cast<Form>().ToList().ForEach(open => open.Close()); };
                 Application.Run(form);
             }
-            return !timedOut;
+            return left;
         }
 
         // The stand-in program appends a line to started.log beside itself once it has started.
