@@ -47,18 +47,18 @@ namespace UpdaterUtils
           progressBar.Value = args.ProgressPercentage;
         }
 
-        public static void StartDownloadUpdater(Form form, string linkDownload, string version, string registerName)
+        public static void StartDownloadUpdater(Form form, string linkDownload, string version, string registryName)
         {
           if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "/Installer"))
             Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/Installer");
           ProgressBar progressBar = (ProgressBar)form.Controls.Find("pgb", false).First();
           WebClient webClient = new WebClient();
-          webClient.DownloadFileCompleted += (x, y) => DownloadUpdaterComplete(form, version, registerName, y.Error);
+          webClient.DownloadFileCompleted += (x, y) => DownloadUpdaterComplete(form, version, registryName, y.Error);
           webClient.DownloadProgressChanged += (x, y) => DownloadProgress(y, progressBar);
           webClient.DownloadFileAsync(new Uri(linkDownload), AppDomain.CurrentDomain.BaseDirectory + "/Installer/updater.zip");
         }
 
-        private static void DownloadUpdaterComplete(Form form, string version, string registerName, Exception error)
+        private static void DownloadUpdaterComplete(Form form, string version, string registryName, Exception error)
         {
           string path = AppDomain.CurrentDomain.BaseDirectory + "/Installer/updater.zip";
           FileInfo fileInfo = new FileInfo(path);
@@ -68,7 +68,7 @@ namespace UpdaterUtils
           {
             FastZip fastZip = new FastZip();
             fastZip.ExtractZip(path, AppDomain.CurrentDomain.BaseDirectory ?? "", null);
-            VersionChecker.SetSetting(version, "CurrentUpdaterVersion", registerName);
+            VersionChecker.SetSetting(version, "CurrentUpdaterVersion", registryName);
             fileInfo.Delete();
             Utils.OpenApp((AppDomain.CurrentDomain.BaseDirectory + "/obdeTor.exe").Split('/'), null, form, false);
             Application.Exit();

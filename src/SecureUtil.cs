@@ -20,11 +20,11 @@ namespace UpdaterUtils
             using (var sr = new StringReader(ReadFile(pemFilePath)))
             {
                 PemReader pemReader = new PemReader(sr);
-                RsaKeyParameters keyPair = pemReader.ReadObject() as RsaKeyParameters;
+                RsaKeyParameters publicKey = pemReader.ReadObject() as RsaKeyParameters;
 
-                if (keyPair != null)
+                if (publicKey != null)
                 {
-                    RSAParameters rsaParams = DotNetUtilities.ToRSAParameters(keyPair);
+                    RSAParameters rsaParams = DotNetUtilities.ToRSAParameters(publicKey);
 
                     RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
                     rsa.ImportParameters(rsaParams);
@@ -102,7 +102,7 @@ namespace UpdaterUtils
                 throw ex;
             }
         }
-        public static string ReadFile(string urlInfo)
+        public static string ReadFile(string pemFilePath)
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("-----BEGIN PUBLIC KEY-----");

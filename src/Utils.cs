@@ -41,14 +41,14 @@ namespace UpdaterUtils
                         var parameterizes = variable.Split('=');
                         if (parameterizes.Length > 2)
                         {
-                            List<string> keys = new List<string>();
+                            List<string> values = new List<string>();
                             for (int i = 0; i < parameterizes.Length; i++)
                             {
                                 if (i > 0)
-                                    keys.Add(parameterizes[i]);
+                                    values.Add(parameterizes[i]);
                             }
                             
-                            AppProperties.Add(parameterizes[0],string.Join("=", keys));
+                            AppProperties.Add(parameterizes[0],string.Join("=", values));
                         }
                         else
                               AppProperties.Add(parameterizes[0], parameterizes.Length == 2 ? parameterizes[1] : null);
@@ -63,10 +63,10 @@ namespace UpdaterUtils
 
         public static void OpenApp(string[] path, string args, Form form, bool dl = false)
         {
-            var i2infoPath = (path[0] == "" ? "/" : "") + Path.Combine(path);
-            if (File.Exists(i2infoPath))
+            var appPath = (path[0] == "" ? "/" : "") + Path.Combine(path);
+            if (File.Exists(appPath))
             {
-                System.Diagnostics.Process.Start(i2infoPath,args);
+                System.Diagnostics.Process.Start(appPath,args);
                 form.Close();
             }
             else
@@ -77,15 +77,15 @@ namespace UpdaterUtils
                 }
                 else
                 {
-                    MessageBox.Show("Cannot find application " + i2infoPath);
+                    MessageBox.Show("Cannot find application " + appPath);
                     form.Close();
                 }
             }
         }
 
-        public static void SetConfig(string i2infoPath)
+        public static void SetConfig(string environment)
         {
-            Config = ApplicationInfoConfig(i2infoPath == TestEnv ? Test : Production).Result;
+            Config = ApplicationInfoConfig(environment == TestEnv ? Test : Production).Result;
             
             if(Config == null)
                 Environment.Exit(1);
@@ -123,16 +123,16 @@ namespace UpdaterUtils
             
             XmlNode resultxml = xmlDoc.SelectSingleNode("result");
             
-            AppConfig Appconfig = new AppConfig();
+            AppConfig appConfig = new AppConfig();
             
-            foreach (var property in Appconfig.GetType().GetProperties())
+            foreach (var property in appConfig.GetType().GetProperties())
             {
               var node =  resultxml.SelectSingleNode(property.Name.ToLower());
               if (node != null && property.SetMethod != null)
-                    property.SetValue(Appconfig, node.Attributes["value"].Value);
+                    property.SetValue(appConfig, node.Attributes["value"].Value);
             }
 
-            return Appconfig;
+            return appConfig;
 
         }
         
@@ -165,9 +165,9 @@ namespace UpdaterUtils
                         var param = headParam.Split('=');
                         if (param.Length == 2)
                         {
-                            var resultRegisterName = (EnumBroker)Enum.Parse(typeof(EnumBroker), param[1]);
-                            this.Broker = resultRegisterName.ToString();
-                            return this.Clientname + resultRegisterName.ToString();
+                            var broker = (EnumBroker)Enum.Parse(typeof(EnumBroker), param[1]);
+                            this.Broker = broker.ToString();
+                            return this.Clientname + broker.ToString();
                         }
                         
                     }

@@ -21,18 +21,18 @@ namespace UpdaterUtils
             }
         }
 
-        public static string GetAppVersion(string key, string broker)
+        public static string GetAppVersion(string key, string registryName)
         {
             using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
             using (RegistryKey classes = software.OpenSubKey("Classes", true))
-            using (RegistryKey registryKey = classes.OpenSubKey(broker,  true))
+            using (RegistryKey registryKey = classes.OpenSubKey(registryName,  true))
                 return registryKey != null ? registryKey.GetValue(key)?.ToString() : null;
         }
-        public static void SetSetting(string version, string key, string broker)
+        public static void SetSetting(string version, string key, string registryName)
         {
             using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
             using (RegistryKey classes = software.OpenSubKey("Classes", true))
-            using (RegistryKey registryKey = classes.OpenSubKey(broker,  true))
+            using (RegistryKey registryKey = classes.OpenSubKey(registryName,  true))
                 if (registryKey != null)
                     registryKey.SetValue(key, version);
         }
