@@ -7,7 +7,7 @@ using ICSharpCode.SharpZipLib.Zip;
 
 namespace UpdaterUtils
 {
-    // this calss will can download updater and client appeliation
+    // This class downloads the updater and the client application
     public static class DownloadFile
     {
         public static void StartDownloadClient(Form form, string version, string appArgs)
