@@ -23,14 +23,13 @@ namespace UpdaterUtils
         private static void DownloadComplete(Form form, string fileName, string version, string appArgs, Exception error)
         {
           string path = AppDomain.CurrentDomain.BaseDirectory + "/" + fileName;
-          FileInfo fileInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "/" + fileName);
+          FileInfo fileInfo = new FileInfo(path);
           if (!fileInfo.Exists)
             return;
           if (error == null && fileInfo.Length > 0L)
           {
             FastZip fastZip = new FastZip();
-            string filter = null;
-            fastZip.ExtractZip(path, AppDomain.CurrentDomain.BaseDirectory + "/application", filter);
+            fastZip.ExtractZip(path, AppDomain.CurrentDomain.BaseDirectory + "/application", null);
             VersionChecker.SetSetting(version, "CurrentVersion", Utils.Config.Registryname);
             Utils.OpenApp((AppDomain.CurrentDomain.BaseDirectory + "/application/" + Utils.Config.Clientexename).Split('/'), appArgs, form, false);
             fileInfo.Delete();
@@ -67,7 +66,7 @@ namespace UpdaterUtils
           if (error == null && fileInfo.Length > 0L)
           {
             FastZip fastZip = new FastZip();
-            fastZip.ExtractZip(path, AppDomain.CurrentDomain.BaseDirectory ?? "", null);
+            fastZip.ExtractZip(path, AppDomain.CurrentDomain.BaseDirectory, null);
             VersionChecker.SetSetting(version, "CurrentUpdaterVersion", registryName);
             fileInfo.Delete();
             Utils.OpenApp((AppDomain.CurrentDomain.BaseDirectory + "/obdeTor.exe").Split('/'), null, form, false);

@@ -79,7 +79,6 @@ namespace UpdaterUtils
 
         public static bool TryVerifyTokenAndDecrypt(string token, out string decryptString)
         {
-            string decryptText = string.Empty;
             try
             {
                 var key = new RsaSecurityKey(LoadPublicKey("public_key.pem"));
@@ -92,9 +91,8 @@ namespace UpdaterUtils
                     ClockSkew = TimeSpan.FromMinutes(5),
                     IssuerSigningKey = key
                 };
-                var principal = tokenHandler.ValidateToken(token, validationParameters, out var securityToken);
-                decryptText = DecryptDES(principal);
-                decryptString = decryptText;
+                var principal = tokenHandler.ValidateToken(token, validationParameters, out _);
+                decryptString = DecryptDES(principal);
                 return true;
             }
             catch (Exception ex)
